@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace AuroraACS.Views
+{
+    /// <summary>
+    /// UCACSDeviceNormal.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class UCACSDeviceNormal : UserControl
+    {
+        public UCACSDeviceNormal()
+        {
+            // Only loads the XAML layout; this view holds no logic of its own.
+            InitializeComponent();
+        }
+    }
+}
