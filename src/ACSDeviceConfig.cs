@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 
 using Aurora.Api;
-using Aurora.Api.Attributes;
 using Aurora.Api.Devices;
 
 using PropertyTools.DataAnnotations;

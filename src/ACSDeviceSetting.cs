@@ -1,5 +1,4 @@
 using Aurora.Api;
-using Aurora.Api.DataAnnotations;
 using PropertyTools.DataAnnotations;
 using System;
 using System.Collections.Generic;

@@ -497,7 +497,7 @@ namespace AuroraACS
         {
             int val;
 
-            if (_ACS.ReadVariableInt(inout, out val, port: node))
+            if (_ACS.ReadVariableInt(inout, out val, index: node))
             {
                 return val;
             }
@@ -544,7 +544,7 @@ namespace AuroraACS
             }
             else
             {
-                bRes = _ACS.WriteVariableInt(EC_DOUT, value, port: node);
+                bRes = _ACS.WriteVariableInt(EC_DOUT, value, idx: node);
             }
             return bRes;
         }

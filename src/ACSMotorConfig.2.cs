@@ -1,24 +1,14 @@
 using Aurora.Api;
-using Aurora.Api.Devices.Motor;
 using PropertyTools.DataAnnotations;
 
 namespace AuroraACS
 {
-    public class ACSMotorConfig : BaseConfig
+    public partial class ACSMotorConfig
     {
         [ReadOnly(true)]
         public string Name { get; set; }
-        public double HighJogSpeed { get; set; } = 500;
-        public double MidJogSpeed { get; set; } = 300;
-        public double LowJogSpeed { get; set; } = 100;
         public double Acceleration { get; set; } = 1000;
         public double ManualAcceleration { get; set; } = 1000;
-        public double LowMoveSpeed { get; set; } = 100;
-        public double LowMoveAcc { get; set; } = 1000;
-        public double MidMoveSpeed { get; set; } = 200;
-        public double MidMoveAcc { get; set; } = 1000;
-        public double HighMoveSpeed { get; set; } = 300;
-        public double HighMoveAcc { get; set; } = 1000;
 
         public ACSMotorConfig(string motorName)
         {

@@ -1,5 +1,4 @@
 using Aurora.Api;
-using Aurora.Api.DataAnnotations;
 using Aurora.Api.Devices;
 using Newtonsoft.Json;
 using System.ComponentModel;
@@ -10,7 +9,7 @@ namespace AuroraACS
     /// Per-axis limits and speed presets. MoveRange gates every Move, and the L, M and H presets
     /// feed jog, move speed, acceleration, deceleration and jerk (ten times the acceleration).
     /// </summary>
-    public class ACSMotorConfig : IDeviceConfig
+    public partial class ACSMotorConfig : IDeviceConfig
     {
         public ACSMotorConfig()
         {
@@ -27,7 +26,7 @@ namespace AuroraACS
         [DisplayName("Low Jog Speed")]
         [Description("Allowable minimum speed of Motor for Jog Move")]
         [DefaultValue(0)]
-        public double LowJogSpeed { get; set; }
+        public double LowJogSpeed { get; set; } = 100;
 
         /// <summary>
         /// Motor가 허용한 최대 중속 Jog Speed [Unit : mm/s]
@@ -35,7 +34,7 @@ namespace AuroraACS
         [DisplayName("Mid Jog Speed")]
         [Description("Allowable mid speed of Motor for Jog Move")]
         [DefaultValue(0)]
-        public double MidJogSpeed { get; set; }
+        public double MidJogSpeed { get; set; } = 300;
 
         /// <summary>
         /// Motor가 허용한 최대 고속 Jog Speed [Unit : mm/s]
@@ -43,7 +42,7 @@ namespace AuroraACS
         [DisplayName("High Jog Speed")]
         [Description("Allowable maximum speed of Motor for Jog Move")]
         [DefaultValue(0)]
-        public double HighJogSpeed { get; set; }
+        public double HighJogSpeed { get; set; } = 500;
 
         /// <summary>
         /// Motor가 허용한 최대 저속 이동 Speed [Unit : mm/s]
@@ -51,7 +50,7 @@ namespace AuroraACS
         [DisplayName("Low Move Speed")]
         [Description("Allowable minimum speed of Motor for Point Move")]
         [DefaultValue(0)]
-        public double LowMoveSpeed { get; set; }
+        public double LowMoveSpeed { get; set; } = 100;
 
         /// <summary>
         /// Motor가 허용한 최대 중속 이동 Speed [Unit : mm/s]
@@ -59,7 +58,7 @@ namespace AuroraACS
         [DisplayName("Mid Move Speed")]
         [Description("Allowable mid speed of Motor for Point Move")]
         [DefaultValue(0)]
-        public double MidMoveSpeed { get; set; }
+        public double MidMoveSpeed { get; set; } = 200;
 
         /// <summary>
         /// Motor가 허용한 최대 고속 이동 Speed [Unit : mm/s]
@@ -67,7 +66,7 @@ namespace AuroraACS
         [DisplayName("High Move Speed")]
         [Description("Allowable high speed of Motor for Point Move")]
         [DefaultValue(0)]
-        public double HighMoveSpeed { get; set; }
+        public double HighMoveSpeed { get; set; } = 300;
 
 
         /// <summary>
@@ -76,7 +75,7 @@ namespace AuroraACS
         [DisplayName("Low Move Acceleration")]
         [Description("Allowable minimum acceleration of Motor")]
         [DefaultValue(0)]
-        public double LowMoveAcc { get; set; }
+        public double LowMoveAcc { get; set; } = 1000;
 
         /// <summary>
         /// Motor가 허용한 최대 중속 가속도 [Unit : mm/s]
@@ -84,7 +83,7 @@ namespace AuroraACS
         [DisplayName("Mid Move Acceleration")]
         [Description("Allowable mid acceleration of Motor")]
         [DefaultValue(0)]
-        public double MidMoveAcc { get; set; }
+        public double MidMoveAcc { get; set; } = 1000;
 
         /// <summary>
         /// Motor가 허용한 최대 고속 가속도 [Unit : mm/s]
@@ -92,7 +91,7 @@ namespace AuroraACS
         [DisplayName("High Move Acceleration")]
         [Description("Allowable high acceleration of Motor")]
         [DefaultValue(0)]
-        public double HighMoveAcc { get; set; }
+        public double HighMoveAcc { get; set; } = 1000;
 
         /// <summary>
         /// Motor가 허용한 이동 가능 Position Range [유니트 : mm]

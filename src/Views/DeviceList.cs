@@ -1,5 +1,4 @@
 using Aurora;
-using Aurora.Api.Helpers;
 using Aurora.View;
 using System.Reactive.Linq;
 

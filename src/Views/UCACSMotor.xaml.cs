@@ -1,11 +1,4 @@
-using Aurora.Api.Common;
-using Aurora.Api.Common.StateMachine;
-using Aurora.Api.IO.State;
-using Aurora.Api.IO.Trigger;
 using Aurora.Api.Manager;
-using AuroraMotor.Logic.IO;
-using AuroraMotor.Logic.StateMachine;
-using AuroraMotor.Logic.StateMachine.Motor;
 using Microsoft.Win32;
 using System;
 using System.Reactive.Linq;

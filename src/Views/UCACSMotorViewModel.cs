@@ -1,4 +1,3 @@
-using SPiiPlusNET;
 using Aurora.Api;
 using Aurora.Api.Manager;
 using Aurora.View;
