@@ -843,6 +843,8 @@ namespace AuroraACS
          */
         public void readACSAxisCurrentOverloadAll(ref double[] dOverload)
         {
+            for (int i = 0; i < dOverload.Length; i++)
+                dOverload[i] = GetAxisCurrentOverload((Axis)i);
         }
 
         public double GetAxisCurrentOverload(Axis eAxisNo)

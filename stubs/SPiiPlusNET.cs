@@ -299,7 +299,7 @@ namespace ACS.SPiiPlusNET
         /// <summary>
         /// Writes a variable. With all indices -1 the value defines the whole variable, its type
         /// from the value; otherwise the variable must exist, and the value is a scalar for one
-        /// element or an array of the range's shape.
+        /// element or an array with as many elements as the range, row by row.
         /// </summary>
         public void WriteVariable(object value, string variable, ProgramBuffer nBuf, int from1, int to1, int from2, int to2)
         {
@@ -312,18 +312,13 @@ namespace ACS.SPiiPlusNET
 
             Variable v = Find(variable, nBuf);
             var (rows, cols) = Select(v, from1, to1, from2, to2);
-            Array source = value as Array;
-            int kept = (rows.Kept ? 1 : 0) + (cols.Kept ? 1 : 0);
-            bool fits = kept == 0 ? source == null
-                : kept == 1 ? source?.Rank == 1 && source.Length == (rows.Kept ? rows.Count : cols.Count)
-                : source?.Rank == 2 && source.GetLength(0) == rows.Count && source.GetLength(1) == cols.Count;
-            if (!fits) throw new ACSException($"The value does not fit the index range of {variable}");
+            object[] items = value is Array source ? source.Cast<object>().ToArray() : new[] { value };
+            if (items.Length != rows.Count * cols.Count) throw new ACSException($"The value does not fit the index range of {variable}");
 
             for (int r = 0; r < rows.Count; r++)
                 for (int c = 0; c < cols.Count; c++)
                 {
-                    object x = kept == 0 ? value : kept == 2 ? source.GetValue(r, c) : source.GetValue(rows.Kept ? r : c);
-                    double d = Convert.ToDouble(x, CultureInfo.InvariantCulture);
+                    double d = Convert.ToDouble(items[r * cols.Count + c], CultureInfo.InvariantCulture);
                     v.Data[rows.From + r, cols.From + c] = v.IsInt ? Math.Truncate(d) : d;
                 }
         }
