@@ -141,7 +141,9 @@ namespace AuroraACS
                     ReadInputIOAll();
                     ReadOutputIOAll();
                 }
-                catch (ACSException ex)
+                // ACSDevice.ReadVariable answers null for a failed read, so a failed round ends in
+                // a NullReferenceException, not an ACSException; every exception counts.
+                catch (Exception ex)
                 {
                     Console.WriteLine($"ACS IO 상태 갱신 실패: {ex.Message}");
 
@@ -563,6 +565,7 @@ namespace AuroraACS
 
                 lock (_LockInputObject)
                 {
+                    BuffDIN = values;
                     // 매핑
                     for (int i = 0; i < BitInputs.Count; i++)
                         BitInputs[i].Value = (values[BitInputs[i].Port / _Config.IO_INPUT_BOARD_NUM] & (1 << (BitInputs[i].Bit))) > 0;
@@ -602,6 +605,7 @@ namespace AuroraACS
 
                 lock (_LockOutputObject)
                 {
+                    BuffDOUT = values;
                     // 매핑
                     for (int i = 0; i < BitOutputs.Count; i++)
                         BitOutputs[i].Value = (values[BitOutputs[i].Port / _Config.IO_OUTPUT_BOARD_NUM] & (1 << (BitOutputs[i].Bit))) > 0;
@@ -649,7 +653,7 @@ namespace AuroraACS
                     iData &= ~(1 << Bit);
 
                 // write the new value
-                if (!_ACS.WriteVariable(sVariableName, iData, ProgramBuffer.ACSC_NONE, Port, -1, -1, -1))
+                if (!_ACS.WriteVariable(sVariableName, iData, ProgramBuffer.ACSC_NONE, Port, Port, -1, -1))
                     return false;
 
                 return true;
