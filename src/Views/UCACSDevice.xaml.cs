@@ -11,6 +11,7 @@ namespace AuroraACS.Views
         public UCACSDevice()
         {
             InitializeComponent();
+            IsVisibleChanged += (s, e) => (DataContext as UCACSDeviceViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
 
         private void VariableUpdate_MouseDoubleClick(object sender, MouseButtonEventArgs e)

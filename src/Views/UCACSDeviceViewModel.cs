@@ -312,6 +312,11 @@ namespace AuroraACS.Views
         /// <param name="obj"></param>
         private void VisibleChanged(object obj)
         {
+            // The variable monitor runs only while the view is shown.
+            if ((bool)obj)
+                _monitorTimer.Start();
+            else
+                _monitorTimer.Stop();
         }
 
         #endregion Private Methods

@@ -19,6 +19,7 @@ namespace AuroraACS.Views
             InitializeComponent();
             ViewModel = new UCACSMotorViewModel(devMngr, deviceId);
             this.DataContext = ViewModel;
+            IsVisibleChanged += (s, e) => ViewModel.CMD_VisibleChanged.Execute(e.NewValue);
         }
 
         /// <summary>
