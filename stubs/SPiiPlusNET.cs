@@ -105,7 +105,7 @@ namespace ACS.SPiiPlusNET
         private const int BufferCount = 64;
         private const int PortCount = 8;
         /// <summary>How long a started program runs before it ends, in milliseconds.</summary>
-        private const int ProgramRunMs = 100;
+        private const int ProgramRunMs = 250;
         private const int ErrorRightSoftLimit = 5101;
         private const int ErrorLeftSoftLimit = 5102;
 
