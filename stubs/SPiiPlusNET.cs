@@ -346,15 +346,11 @@ namespace ACS.SPiiPlusNET
         {
             switch (value)
             {
-                case Array a when a.Rank == 1:
-                    var data = new double[a.Length, 1];
-                    for (int i = 0; i < a.Length; i++) data[i, 0] = Convert.ToDouble(a.GetValue(i), CultureInfo.InvariantCulture);
-                    return new Variable { IsInt = a is int[], Rank = 1, Data = data };
-                case Array a when a.Rank == 2:
-                    var matrix = new double[a.GetLength(0), a.GetLength(1)];
-                    for (int r = 0; r < matrix.GetLength(0); r++)
-                        for (int c = 0; c < matrix.GetLength(1); c++) matrix[r, c] = Convert.ToDouble(a.GetValue(r, c), CultureInfo.InvariantCulture);
-                    return new Variable { IsInt = a is int[,], Rank = 2, Data = matrix };
+                case Array a when a.Rank <= 2:
+                    int columns = a.Rank == 2 ? a.GetLength(1) : 1, k = 0;
+                    var data = new double[a.GetLength(0), columns];
+                    foreach (object x in a) { data[k / columns, k % columns] = Convert.ToDouble(x, CultureInfo.InvariantCulture); k++; }
+                    return new Variable { IsInt = a.GetType().GetElementType() == typeof(int), Rank = a.Rank, Data = data };
                 case IConvertible x:
                     return new Variable { IsInt = x is int, Rank = 0, Data = new[,] { { x.ToDouble(CultureInfo.InvariantCulture) } } };
                 default:
