@@ -373,10 +373,11 @@ namespace AuroraACS
 
                 if (strLabel != "")
                 {
-                    _ACS.RunBuffer(bufferNo, strLabel);
-                    // The callback is stored only when a label is given. A run without a label
-                    // leaves any earlier callback in place.
+                    // The callback is stored only when a label is given, and before the run call, so
+                    // a program that ends at once still finds it. A run without a label leaves any
+                    // earlier callback in place.
                     CallbackProgramEnd = programEnd;
+                    _ACS.RunBuffer(bufferNo, strLabel);
                 }
                 else
                 {
@@ -388,6 +389,9 @@ namespace AuroraACS
             catch (Exception e)
             {
                 Log.E($"{e.Message}");
+                // The program did not start, so the callback stored for it must not fire for
+                // another buffer's end.
+                if (strLabel != "") CallbackProgramEnd = null;
                 return false;
             }
         }
