@@ -236,9 +236,9 @@ namespace AuroraACS
         /// <returns>-1 : 실패, 0 : Off, 1 : On</returns>
         public int GetOutputValue(int port, int bit)
         {
-            if (!CheckInputRange(port, bit)) { return -1; }
+            if (!CheckOutputRange(port, bit)) { return -1; }
 
-            if (BuffDIN != null)
+            if (BuffDOUT != null)
             {
                 return GetBitValue(bit, BuffDOUT[port]);
             }

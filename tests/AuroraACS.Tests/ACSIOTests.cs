@@ -115,6 +115,14 @@ namespace AuroraACS.Tests
             Assert.Equal(-1, io.GetOutputValue(-1, 0));
         }
 
+        [Fact]
+        public void Buffered_output_reads_check_the_output_board_count()
+        {
+            var (_, io) = Start(eIOType.BeckHoff, config: new ACSIOConfig { IO_INPUT_BOARD_NUM = 8 });
+
+            Assert.Equal(-1, io.GetOutputValue(7, 0));
+        }
+
         // 4. Flat bit numbers
 
         [Fact]
