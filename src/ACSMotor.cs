@@ -65,13 +65,13 @@ namespace AuroraACS
                 return -4000000;
             }
 
-            // In simulation the axis number is shifted by 4 on every activation; DoActivate
-            // returns early when already active, so the shift is applied once per activation.
+            // In simulation the axis number is shifted by 4 on the first activation only; IsSimul
+            // stays set afterwards, so a later activation keeps the shifted axis.
             if (ACSLibrary.IsSimul)
             {
-                IsSimul = ACSLibrary.IsSimul;
                 // 가상 Motor 연결 Simulator용 모터는 4축이 있다고 가정합니다.
-                AxisNo = AxisNo + 4;
+                if (!IsSimul) AxisNo = AxisNo + 4;
+                IsSimul = ACSLibrary.IsSimul;
 
                 ServoOn(true);
             }

@@ -36,7 +36,7 @@ namespace AuroraACS.Tests
         }
 
         [Fact]
-        public void In_simulation_the_axis_moves_up_by_4_and_the_servo_is_on()
+        public void In_simulation_the_axis_moves_up_by_4_once_and_the_servo_is_on()
         {
             var acs = Connect(simulation: true);
             var motor = new ACSMotor("MotorX", acs, 1, 1) { Config = new ACSMotorConfig("MotorX") };
@@ -47,6 +47,10 @@ namespace AuroraACS.Tests
             Assert.True(motor.IsSimul);
             Assert.True(motor.IsServoOn());
             Assert.True((acs.GetMotorState((Axis)5) & MotorStates.ACSC_MST_ENABLE) != 0);
+
+            motor.Deactivate();
+            Assert.Equal(0, motor.Activate());
+            Assert.Equal((Axis)5, motor.AxisNo);
         }
 
         [Fact]
