@@ -153,10 +153,10 @@ namespace AuroraACS.Views
             // Variables with an empty name are left out of the shown list.
             this.VariableValueList = new VariableValueCollection(_setting.VariableValueList.Where(item => item.VariableValueName != string.Empty));
 
-            // Each shown variable gets its position as Index, and the setting entry at the same
-            // position gets the same number; for example, the third shown variable gets Index 2.
+            // Each shown variable gets its position as Index; for example, the third shown variable
+            // gets Index 2. The shown items are the setting's own entries, so the setting keeps it.
             for (int i = 0; i < VariableValueList.Count; i++)
-                _setting.VariableValueList[i].Index = VariableValueList[i].Index = i;
+                VariableValueList[i].Index = i;
 
             // Saved on every construction so the stored indices match the ones just assigned.
             aurora.SettingEntry.Save(settingId, _setting, "IndexUpdator");
