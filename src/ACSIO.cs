@@ -271,6 +271,9 @@ namespace AuroraACS
 
                 nVal = GetOutputInternal(port, bit, out nBtVal);
 
+                // A failed read or a bit out of range writes nothing.
+                if (nVal == -1) { return false; }
+
                 // value is compared with the bit read back, so only 0 and 1 can match; any other
                 // value causes a toggle.
                 if (value == nVal)
@@ -302,10 +305,10 @@ namespace AuroraACS
                 return _ACS.GetInput(port, bit);
             }
 
-            // A failed read returns -1, whose bits are all set, so the failure reads as On.
+            // A failed read returns -1, which is passed on as the failure, not read as bits.
             int buf = GetNodeInternal(EC_DIN, port);
 
-            return GetBitValue(bit, buf);
+            return buf == -1 ? -1 : GetBitValue(bit, buf);
         }
 
         /// <summary>
@@ -342,7 +345,7 @@ namespace AuroraACS
 
             int buf = GetNodeInternal(EC_DOUT, port);
 
-            return GetBitValue(bit, buf);
+            return buf == -1 ? -1 : GetBitValue(bit, buf);
         }
 
         /// <summary>
@@ -513,7 +516,7 @@ namespace AuroraACS
         /// <param name="node">출력 노드</param>
         /// <param name="bit">출력 비트 0~(Count-1)</param>
         /// <param name="val">읽은 출력 bit 값 (out)</param>
-        /// <returns>0 : Off, 1 : On</returns>
+        /// <returns>-1 : 실패, 0 : Off, 1 : On</returns>
         internal int GetOutputInternal(int node, int bit, out int val)
         {
             val = -1;
@@ -521,7 +524,7 @@ namespace AuroraACS
 
             val = GetNodeInternal(EC_DOUT, node);
 
-            return GetBitValue(bit, val);
+            return val == -1 ? -1 : GetBitValue(bit, val);
         }
 
         /// <summary>

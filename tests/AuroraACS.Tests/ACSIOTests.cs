@@ -82,6 +82,16 @@ namespace AuroraACS.Tests
             Assert.Equal(0b1000, Word(acs, "MY_OUT", 1));
 
             Assert.False(io.SetOutput(-1, 0, 1));
+            Assert.False(io.SetOutput(1, 8, 1));
+            Assert.Equal(0b1000, Word(acs, "MY_OUT", 1));
+        }
+
+        [Fact]
+        public void SetOutput_on_EtherCAT_fails_when_the_word_cannot_be_read()
+        {
+            var (_, io) = Start(eIOType.BeckHoff);
+
+            Assert.False(io.SetOutput(1, 3, 1));
         }
 
         [Fact]
