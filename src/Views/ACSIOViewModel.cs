@@ -62,8 +62,9 @@ namespace AuroraACS.Views
         }
         private void PerformCmdSetValue(object commandParameter)
         {
-            // An out-of-range port or bit makes the write return without doing anything.
-            if (Port < 0 || Port > 15 || Bit < 0 || Bit > 32)
+            // An out-of-range port or bit makes the write return without doing anything; a port
+            // has 8 bits, as the index Port*8+Bit assumes.
+            if (Port < 0 || Port > 15 || Bit < 0 || Bit > 7)
                 return;
             // Any Value above zero sets the bit; zero or a negative value clears it.
             var ret = _acsIO.WriteOutputIO(Port * 8 + Bit, Value > 0);
