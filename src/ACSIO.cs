@@ -562,16 +562,16 @@ namespace AuroraACS
                 // the same variable.
                 string inputIO = _Config.InputIOName;
 
-                // Reads elements 0 to IO_INPUT_BOARD_NUM of the array; the cast assumes the
-                // library returns int[] for a range.
-                int[] values = (int[])(_ACS.ReadVariable(inputIO, ProgramBuffer.ACSC_NONE, 0, _Config.IO_INPUT_BOARD_NUM, -1, -1));
+                // Reads elements 0 to IO_INPUT_BOARD_NUM - 1 of the array, one word per board; the
+                // cast assumes the library returns int[] for a range.
+                int[] values = (int[])(_ACS.ReadVariable(inputIO, ProgramBuffer.ACSC_NONE, 0, _Config.IO_INPUT_BOARD_NUM - 1, -1, -1));
 
                 lock (_LockInputObject)
                 {
                     BuffDIN = values;
                     // 매핑
                     for (int i = 0; i < BitInputs.Count; i++)
-                        BitInputs[i].Value = (values[BitInputs[i].Port / _Config.IO_INPUT_BOARD_NUM] & (1 << (BitInputs[i].Bit))) > 0;
+                        BitInputs[i].Value = (values[BitInputs[i].Port] & (1 << (BitInputs[i].Bit))) > 0;
                 }
             }
             catch (ACSException e)
@@ -604,14 +604,14 @@ namespace AuroraACS
             {
                 string outputIO = _Config.OutputIOName;
 
-                int[] values = (int[])(_ACS.ReadVariable(outputIO, ProgramBuffer.ACSC_NONE, 0, _Config.IO_OUTPUT_BOARD_NUM, -1, -1));
+                int[] values = (int[])(_ACS.ReadVariable(outputIO, ProgramBuffer.ACSC_NONE, 0, _Config.IO_OUTPUT_BOARD_NUM - 1, -1, -1));
 
                 lock (_LockOutputObject)
                 {
                     BuffDOUT = values;
                     // 매핑
                     for (int i = 0; i < BitOutputs.Count; i++)
-                        BitOutputs[i].Value = (values[BitOutputs[i].Port / _Config.IO_OUTPUT_BOARD_NUM] & (1 << (BitOutputs[i].Bit))) > 0;
+                        BitOutputs[i].Value = (values[BitOutputs[i].Port] & (1 << (BitOutputs[i].Bit))) > 0;
                 }
             }
             catch (ACSException e)
