@@ -347,14 +347,13 @@ namespace AuroraACS
         }
 
         /// <summary>
-        /// Always returns -1 and ignores the result of Move.
+        /// Returns the result of Move.
         /// </summary>
         public override int JogIncrement(double increment, double velocity)
         {
             SetTargetSPD(velocity);
             SetTargetPos(GetActualPos() + increment, TargetPosType.ABS);
-            Move();
-            return -1;
+            return Move();
         }
 
         public override int Move()

@@ -162,11 +162,11 @@ namespace AuroraACS.Tests
         }
 
         [Fact]
-        public void JogIncrement_moves_by_the_increment_and_answers_minus_1()
+        public void JogIncrement_moves_by_the_increment_and_answers_the_move_result()
         {
             var (_, motor) = Start();
 
-            Assert.Equal(-1, motor.JogIncrement(12.5, 4000));
+            Assert.Equal(0, motor.JogIncrement(12.5, 4000));
             WaitStopped(motor);
 
             Assert.Equal(12.5, motor.GetActualPos());
