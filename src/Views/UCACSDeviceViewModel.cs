@@ -236,8 +236,8 @@ namespace AuroraACS.Views
         /// <param name="obj"></param>
         private void OnVariableValueWrite(object obj)
         {
-            // Checks run in order: a selection, non-empty text, then 'W' in Authority. Each
-            // failure shows a message and writes nothing.
+            // Checks run in order: a selection, non-empty text, 'W' in Authority, then, after the
+            // confirmation, a number in the text. Each failure shows a message and writes nothing.
             if (SelectedVariableValue == null)
             {
                 System.Windows.MessageBox.Show("선택된 셀이 없습니다.");
@@ -258,7 +258,11 @@ namespace AuroraACS.Views
             if (!MessageUtil.ShowYesNoMessageDialog("입력", "'" + WriteText + "'을 입력하시겠습니까?")) return;
 
             double value;
-            double.TryParse(WriteText, out value);
+            if (!double.TryParse(WriteText, out value))
+            {
+                System.Windows.MessageBox.Show("입력된 Text가 숫자가 아닙니다.");
+                return;
+            }
             _dev.WriteVariable(SelectedVariableValue.VariableValueName, value);
             // The input is cleared only after the write call returns; if it throws, the text
             // stays.
