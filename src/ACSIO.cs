@@ -422,10 +422,9 @@ namespace AuroraACS
 
             if (_Type == eIOType.Internal)
             {
-                // The array is sized by the input board count even though it holds output ports.
-                int[] nVals2 = new int[this._Config.IO_INPUT_BOARD_NUM];
+                int[] nVals2 = new int[this._Config.IO_OUTPUT_BOARD_NUM];
 
-                for (int i = 0; i < this._Config.IO_INPUT_BOARD_NUM; i++)
+                for (int i = 0; i < this._Config.IO_OUTPUT_BOARD_NUM; i++)
                 {
                     nVals2[i] = GetOutputPort(i);
                 }
