@@ -70,9 +70,9 @@ namespace AuroraACS.Views
             // stops them.
             MonitorTimer = CreateTimer(TIMESPAN_NORMAL, OnMonitorTime);
             CurrentPosUpdateTimer = CreateTimer(TIMESPAN_FREQUENT, OnCurrentPosUpdateTime);
-            // This overrides the 100 ms passed one line above, so position, command position and
-            // velocity also refresh every 300 ms, the same as the status monitor.
-            CurrentPosUpdateTimer.Interval = TIMESPAN_NORMAL;
+            // Position, command position and velocity refresh every 100 ms, faster than the
+            // status monitor.
+            CurrentPosUpdateTimer.Interval = TIMESPAN_FREQUENT;
         }
 
         /// <summary>
