@@ -367,8 +367,8 @@ namespace AuroraACS
 
             try
             {
-                // Set before the run call; only the PROGRAMEND handler or StopBuffer sets it back
-                // to false.
+                // Set before the run call; the PROGRAMEND handler, StopBuffer or a failed run call
+                // sets it back to false.
                 BufferRunStatusArr[(int)bufferNo] = true;
 
                 if (strLabel != "")
@@ -389,8 +389,9 @@ namespace AuroraACS
             catch (Exception e)
             {
                 Log.E($"{e.Message}");
-                // The program did not start, so the callback stored for it must not fire for
-                // another buffer's end.
+                // The program did not start: its flag is cleared, and the callback stored for it
+                // must not fire for another buffer's end.
+                if ((uint)bufferNo < BUFFER_MAX_NUM) BufferRunStatusArr[(int)bufferNo] = false;
                 if (strLabel != "") CallbackProgramEnd = null;
                 return false;
             }
