@@ -220,19 +220,18 @@ namespace AuroraACS
             UInt64 nData    = 1;
             Int32 Buffer_No = 0;
 
-            // Same bit search for buffers. For example, mask 0x20 gives buffer 5. If the mask
-            // equals no single bit, Buffer_No stays 0, and that is the entry cleared below.
+            // Bit search for buffers over the whole mask, since buffers that end together come in
+            // one event. For example, mask 0x20 gives buffer 5; mask 0x24 clears the flags of
+            // buffers 2 and 5 and gives 5. If the mask is empty, Buffer_No stays 0, and that is
+            // the entry cleared below.
             for (Int32 i = 0; i < BUFFER_MAX_NUM; i++)  // Max 64
             {
-                if ((UInt64)buffer == nData)
+                if (((UInt64)buffer & nData) != 0)
                 {
                     Buffer_No = i;
-                    break;
+                    BufferRunStatusArr[i] = false;
                 }
-                else
-                {
-                    nData <<= 1;                        // one left shift (x2)
-                }
+                nData <<= 1;                            // one left shift (x2)
             }
 
             // Clears the flag that RunBuffer set, so IsBufferRunning reports false once the
