@@ -89,11 +89,12 @@ namespace AuroraACS
                 return -4000000;
             }
 
-            // An empty reply to the axis-count query is treated as a failed open. The connection
-            // opened above is left as it is.
+            // An empty reply to the axis-count query is treated as a failed open, and the
+            // connection opened above is closed again.
             string str = _ACS.Transaction(COMMAND_GETAXISCOUNT);        // command to get a number of axes
             if (str == "") {
                 Log.E("ACS Open fail");
+                _ACS.CloseComm();
                 return -4000000;
             }
 
