@@ -307,9 +307,9 @@ namespace AuroraACS
             {
                 val = ACSLibrary.GetMotorSoftLimit(AxisNo, dir == JogDirection.plus);
 
-                // NaN means the limit could not be read; this returns success without moving.
+                // NaN means the limit could not be read; this returns a failure without moving.
                 if (double.IsNaN(val))  //<--- double.NaN이면, ACS로 부터 SoftLimit을 못 읽어왔다는 뜻.
-                    return ErrorType.NONE;
+                    return -1000000;
             }
 
             SetTargetPos(val, TargetPosType.ABS);

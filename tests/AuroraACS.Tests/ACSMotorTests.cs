@@ -239,7 +239,7 @@ namespace AuroraACS.Tests
             var (acs, motor) = Start();
             acs.WriteVariable("SLLIMIT", 5);
 
-            Assert.Equal(0, motor.MoveToSWLimit(JogDirection.minus, Speed.M));
+            Assert.Equal(-1000000, motor.MoveToSWLimit(JogDirection.minus, Speed.M));
 
             Assert.False(motor.IsMoving());
         }
