@@ -274,9 +274,8 @@ namespace AuroraACS
                 // A failed read or a bit out of range writes nothing.
                 if (nVal == -1) { return false; }
 
-                // value is compared with the bit read back, so only 0 and 1 can match; any other
-                // value causes a toggle.
-                if (value == nVal)
+                // Any value other than 0 means On, and is compared with the bit read back as 1.
+                if ((value != 0 ? 1 : 0) == nVal)
                 {
                     // 이미 설정되어 있음
                     return true;
