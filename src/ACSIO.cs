@@ -128,8 +128,8 @@ namespace AuroraACS
             {
                 try
                 {
-                    // Once more than RetryCount reads have failed, the device is deactivated; that
-                    // cancels the token, so the loop ends after the following delay.
+                    // Once more than RetryCount rounds in a row have failed, the device is
+                    // deactivated; that cancels the token, so the loop ends after the following delay.
                     if (_failCount > _Config.RetryCount)
                     {
                         Deactivate();
@@ -140,6 +140,8 @@ namespace AuroraACS
                     // skipped for that cycle.
                     ReadInputIOAll();
                     ReadOutputIOAll();
+
+                    _failCount = 0;
                 }
                 // ACSDevice.ReadVariable answers null for a failed read, so a failed round ends in
                 // a NullReferenceException, not an ACSException; every exception counts.
