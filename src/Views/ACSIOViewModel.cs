@@ -57,7 +57,10 @@ namespace AuroraACS.Views
 
         private void PerformCmdGetValue(object commandParameter)
         {
-            // Outputs are addressed linearly as Port*8+Bit, so port 2, bit 3 gives index 19.
+            // Outputs are addressed linearly as Port*8+Bit, so port 2, bit 3 gives index 19; an
+            // out-of-range port or bit reads nothing, as in the set command below.
+            if (Port < 0 || Port > 15 || Bit < 0 || Bit > 7)
+                return;
             Value = _acsIO.ReadOutputIO(Port * 8 + Bit) ? 1 : 0;
         }
         private void PerformCmdSetValue(object commandParameter)
