@@ -636,7 +636,8 @@ namespace AuroraACS
 
         /// <summary>
         /// Reads the word, then sets or clears the bit and writes it back; this is not atomic
-        /// against other writers of the same port. ACS errors return false and do not propagate.
+        /// against other writers of the same port. ACS errors return false and do not propagate;
+        /// a failed read reaches here as a null word.
         /// </summary>
         public bool WriteOutputIO(int IONo, bool bOn)
         {
@@ -661,7 +662,7 @@ namespace AuroraACS
 
                 return true;
             }
-            catch (ACSException e)
+            catch (Exception e)
             {
                 Log.W(e.Message, "WriteOutputIO");
                 return false;

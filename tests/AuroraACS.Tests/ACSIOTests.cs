@@ -152,6 +152,14 @@ namespace AuroraACS.Tests
             Assert.False(io.ReadOutputIO(13));
         }
 
+        [Fact]
+        public void WriteOutputIO_fails_when_the_EtherCAT_word_cannot_be_read()
+        {
+            var (_, io) = Start(eIOType.BeckHoff);
+
+            Assert.False(io.WriteOutputIO(13, true));
+        }
+
         // 5. Analog and extended IO
 
         [Fact]
