@@ -286,7 +286,11 @@ namespace AuroraACS.Views
                     continue;
                 // Every named variable is read on each tick, as a real when its DataType holds 'R'
                 // (as UpdateGlobalParameter does), else as an integer; a failed read shows 0.
-                if (item.DataType.Contains("R")) { _dev.ReadVariableReal(item.VariableValueName, out double real); item.Value = real; }
+                if (item.DataType.Contains("R"))
+                {
+                    _dev.ReadVariableReal(item.VariableValueName, out double real);
+                    item.Value = real;
+                }
                 else item.Value = _dev.ReadVariableInt(item.VariableValueName);
             }
         }
