@@ -974,9 +974,7 @@ namespace AuroraACS
                 // and 1.
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetInput(port, bit);
-
-                return nRet;
+                return _ACS.GetInput(port, bit);
             }
             catch (Exception e)
             {
@@ -991,9 +989,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetInputPort(port);
-
-                return nRet;
+                return _ACS.GetInputPort(port);
             }
             catch (Exception e)
             {
@@ -1014,9 +1010,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetOutput(port, bit);
-
-                return nRet;
+                return _ACS.GetOutput(port, bit);
             }
             catch (Exception e)
             {
@@ -1036,9 +1030,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetOutputPort(port);
-
-                return nRet;
+                return _ACS.GetOutputPort(port);
             }
             catch (Exception e)
             {
@@ -1139,9 +1131,7 @@ namespace AuroraACS
                 // measured voltage.
                 if (!IsActivated) return double.NaN;
 
-                double nRet = _ACS.GetAnalogInputNT(port);
-
-                return nRet;
+                return _ACS.GetAnalogInputNT(port);
             }
             catch (Exception e)
             {
@@ -1162,9 +1152,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return double.NaN;
 
-                double nRet = _ACS.GetAnalogOutputNT(port);
-
-                return nRet;
+                return _ACS.GetAnalogOutputNT(port);
             }
             catch (Exception e)
             {
@@ -1208,9 +1196,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetExtInput(port, bit);
-
-                return nRet;
+                return _ACS.GetExtInput(port, bit);
             }
             catch (Exception e)
             {
@@ -1225,9 +1211,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetExtInputPort(port);
-
-                return nRet;
+                return _ACS.GetExtInputPort(port);
             }
             catch (Exception e)
             {
@@ -1248,9 +1232,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetExtOutput(port, bit);
-
-                return nRet;
+                return _ACS.GetExtOutput(port, bit);
             }
             catch (Exception e)
             {
@@ -1265,9 +1247,7 @@ namespace AuroraACS
             {
                 if (!IsActivated) return -1;
 
-                int nRet = _ACS.GetExtOutputPort(port);
-
-                return nRet;
+                return _ACS.GetExtOutputPort(port);
             }
             catch (Exception e)
             {
@@ -1525,9 +1505,7 @@ namespace AuroraACS
                 return false;
             }
 
-            bool ret = WriteVariable(VariableName, val, nBuf, from1, to1, -1, -1);
-            if (ret) return true;
-            else return false;
+            return WriteVariable(VariableName, val, nBuf, from1, to1, -1, -1);
         }
 
         public bool WriteRealVariable(string VariableName, object val)

@@ -594,8 +594,7 @@ namespace AuroraACS
 
             data = (int)_ACS.ReadVariable(sVariableName, ProgramBuffer.ACSC_NONE, Port, Port, -1, -1);
 
-            bool bRes = (data & (1 << Bit)) > 0;
-            return bRes;
+            return (data & (1 << Bit)) > 0;
         }
 
         private void ReadOutputIOAll()
@@ -630,8 +629,7 @@ namespace AuroraACS
 
             data = (int)_ACS.ReadVariable(sVariableName, ProgramBuffer.ACSC_NONE, Port, Port, -1, -1);
 
-            bool bRes = (data & (1 << Bit)) > 0;
-            return bRes;
+            return (data & (1 << Bit)) > 0;
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace AuroraACS.Views
             if (Port < 0 || Port > 15 || Bit < 0 || Bit > 7)
                 return;
             // Any Value above zero sets the bit; zero or a negative value clears it.
-            var ret = _acsIO.WriteOutputIO(Port * 8 + Bit, Value > 0);
+            _acsIO.WriteOutputIO(Port * 8 + Bit, Value > 0);
         }
 
         public ACSIOViewModel(string deviceId, IAuroraEnvironment aurora)
