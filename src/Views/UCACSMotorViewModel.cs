@@ -1,7 +1,6 @@
 using Aurora.Api;
 using Aurora.Api.Manager;
 using Aurora.View;
-using AuroraMotor;
 using System;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -176,12 +175,12 @@ namespace AuroraACS.Views
         /// </summary>
         internal void JogUp()
         {
-            ((AuroraMotorBase)ActivatedMotor).Jog(-1,JogSpeed);
+            ActivatedMotor.Jog(-1, JogSpeed);
         }
 
         internal void JogDown()
         {
-            ((AuroraMotorBase)ActivatedMotor).Jog(1,JogSpeed);
+            ActivatedMotor.Jog(1, JogSpeed);
         }
 
         internal void Home(object obj)
