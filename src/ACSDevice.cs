@@ -282,11 +282,11 @@ namespace AuroraACS
             // Only the first two motors are moved; motors must hold at least two entries. The
             // array ends with ACSC_NONE as the terminator ToPointM expects. dPos needs a position
             // for each of the two axes.
-            Axis[] eAxisNo = new Axis[3] { motors[0].AxisNo, motors[1].AxisNo, Axis.ACSC_NONE };
+            Axis[] eAxisNos = new Axis[3] { motors[0].AxisNo, motors[1].AxisNo, Axis.ACSC_NONE };
 
             try
             {
-                _ACS.ToPointM(MotionFlags.ACSC_NONE, eAxisNo, dPos);
+                _ACS.ToPointM(MotionFlags.ACSC_NONE, eAxisNos, dPos);
             }
             catch (Exception e)
             {
@@ -885,19 +885,19 @@ namespace AuroraACS
         {
             try
             {
-                double strSoftLimit = Double.NaN;
+                double softLimit = Double.NaN;
                 if (bPlusLimit == true)
                 {
                     //- 설비 리미트 있어 약간 empty공간으로 표현, 1 pulse 넘어가면 fault start.....
-                    strSoftLimit = (double)_ACS.ReadVariable("SRLIMIT", ProgramBuffer.ACSC_NONE, (int)eAxis, (int)eAxis, -1, -1) - 0.1;
+                    softLimit = (double)_ACS.ReadVariable("SRLIMIT", ProgramBuffer.ACSC_NONE, (int)eAxis, (int)eAxis, -1, -1) - 0.1;
                 }
                 else
                 {
                     // Moves the limit 0.1 inward from SLLIMIT. For example, SLLIMIT -100 gives
                     // -99.9.
-                    strSoftLimit = (double)_ACS.ReadVariable("SLLIMIT", ProgramBuffer.ACSC_NONE, (int)eAxis, (int)eAxis, -1, -1) + 0.1;
+                    softLimit = (double)_ACS.ReadVariable("SLLIMIT", ProgramBuffer.ACSC_NONE, (int)eAxis, (int)eAxis, -1, -1) + 0.1;
                 }
-                return strSoftLimit;
+                return softLimit;
             }
             catch (Exception e)
             {

@@ -230,10 +230,10 @@ namespace AuroraACS.Views
             {
                 // Every listed motor must be an ACSMotor, otherwise the cast gives null and the
                 // next line throws.
-                ACSMotor acs = this.MotorList[i].Motor as ACSMotor;
-                if (acs.IsInit == false)
+                ACSMotor motor = this.MotorList[i].Motor as ACSMotor;
+                if (motor.IsInit == false)
                 {
-                    acs.Init();
+                    motor.Init();
                 }
             }
         }
@@ -256,8 +256,8 @@ namespace AuroraACS.Views
 
             foreach (var item in this.MotorList)
             {
-                ACSMotor acs = item.Motor as ACSMotor;
-                item.IsInit = acs.IsInit;
+                ACSMotor motor = item.Motor as ACSMotor;
+                item.IsInit = motor.IsInit;
             }
         }
 
@@ -266,24 +266,24 @@ namespace AuroraACS.Views
             if (value)
             {
                 // Controller first, then the motors; devices already active are skipped.
-                int addr = 0;
+                int result = 0;
 
                 if (DeviceManager[ACS.DeviceId].IsActivated == false)
                 {
-                    addr |= DeviceManager[ACS.DeviceId].Activate();
+                    result |= DeviceManager[ACS.DeviceId].Activate();
                 }
 
                 foreach (string dev in _MotorIds)
                 {
                     if (DeviceManager[dev].IsActivated == false)
                     {
-                        addr |= DeviceManager[dev].Activate();
+                        result |= DeviceManager[dev].Activate();
                     }
                 }
             }
             else
             {
-                int addr = 0;
+                int result = 0;
 
                 // Reverse order: motors first, controller last, so the controller is on before any
                 // motor and off after all of them.
@@ -291,13 +291,13 @@ namespace AuroraACS.Views
                 {
                     if (DeviceManager[dev].IsActivated == true)
                     {
-                        addr |= DeviceManager[dev].Deactivate();
+                        result |= DeviceManager[dev].Deactivate();
                     }
                 }
 
                 if (DeviceManager[ACS.DeviceId].IsActivated == true)
                 {
-                    addr |= DeviceManager[ACS.DeviceId].Deactivate();
+                    result |= DeviceManager[ACS.DeviceId].Deactivate();
                 }
             }
 
