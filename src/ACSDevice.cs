@@ -64,7 +64,7 @@ namespace AuroraACS
         protected override int DoActivate(IDeviceConfig config)
         {
             // Calling this again while activated returns 0 without reopening the connection.
-            if (IsActivated) return 0;
+            if (IsActivated) return ErrorType.NONE;
 
             _Config = config as ACSDeviceConfig;
             // Simulation is on if either the config or the constructor argument asks for it.
@@ -114,12 +114,12 @@ namespace AuroraACS
 
             SetEventProgramEnd(true);
 
-            return 0;
+            return ErrorType.NONE;
         }
 
         protected override int DoDeactivate()
         {
-            if (!IsActivated) return 0;
+            if (!IsActivated) return ErrorType.NONE;
 
             SetEventProgramEnd(false);
 
@@ -143,7 +143,7 @@ namespace AuroraACS
                 Log.E($"{ex.Message}");
                 return -4000000;
             }
-            return 0;
+            return ErrorType.NONE;
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace AuroraACS
                 Log.E($"{e.Message}");
                 return -3000000;
             }
-            return 0;
+            return ErrorType.NONE;
         }
 
         public int MoveMABS(ACSMotor[] motors, double[] dPos)
@@ -293,7 +293,7 @@ namespace AuroraACS
                 Log.E($"{e.Message}");
                 return -1;
             }
-            return 0;
+            return ErrorType.NONE;
         }
 
         /** @brief Axis 상대, 절대 운동 명령 함수
@@ -314,7 +314,7 @@ namespace AuroraACS
                 Log.E($"{ e.Message}");
                 return -3000000;
             }
-            return 0;
+            return ErrorType.NONE;
         }
 
         /** @brief Axis Motor On/Off 함수
@@ -592,7 +592,7 @@ namespace AuroraACS
                     _ACS.Jog(MotionFlags.ACSC_NONE, eAxisNo, 1);
                 }
 
-                return 0;
+                return ErrorType.NONE;
             }
             catch (Exception e)
             {
@@ -616,7 +616,7 @@ namespace AuroraACS
                 // Its sign sets the direction.
                 _ACS.Jog(MotionFlags.ACSC_AMF_VELOCITY, eAxisNo, velocity);
 
-                return 0;
+                return ErrorType.NONE;
             }
             catch (Exception e)
             {

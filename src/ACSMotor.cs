@@ -201,7 +201,7 @@ namespace AuroraACS
         {
             if (!IsServoOn())
             {
-                if (ServoOn(true) != 0)
+                if (ServoOn(true) != ErrorType.NONE)
                 {
                     Log.E("ServoOn Error : " + DeviceId, "Init");
                     return -1000000;
@@ -211,7 +211,7 @@ namespace AuroraACS
             // Outside simulation Init does not home; IsInit is set once the servo is on.
             if (ACSLibrary.IsSimul)
             {
-                if (Home() != 0)
+                if (Home() != ErrorType.NONE)
                 {
                     return -1000000;
                 }

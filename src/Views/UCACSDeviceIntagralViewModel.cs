@@ -266,7 +266,7 @@ namespace AuroraACS.Views
             if (value)
             {
                 // Controller first, then the motors; devices already active are skipped.
-                int result = 0;
+                int result = ErrorType.NONE;
 
                 if (DeviceManager[ACS.DeviceId].IsActivated == false)
                 {
@@ -283,7 +283,7 @@ namespace AuroraACS.Views
             }
             else
             {
-                int result = 0;
+                int result = ErrorType.NONE;
 
                 // Reverse order: motors first, controller last, so the controller is on before any
                 // motor and off after all of them.
