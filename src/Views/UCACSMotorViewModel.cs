@@ -175,12 +175,12 @@ namespace AuroraACS.Views
         /// </summary>
         internal void JogUp()
         {
-            ActivatedMotor.Jog(-1, JogSpeed);
+            ActivatedMotor.Jog((int)JogDirection.minus, JogSpeed);
         }
 
         internal void JogDown()
         {
-            ActivatedMotor.Jog(1, JogSpeed);
+            ActivatedMotor.Jog((int)JogDirection.plus, JogSpeed);
         }
 
         internal void Home(object obj)
